@@ -249,7 +249,7 @@ namespace ReportBuilder
 		{
             // The tracker data is loaded only once; later calls reuse it and refresh only the
             // screen.
-            if (_td == null) _td = new TrackerData.clsTrackerData(clsTrackerData.ActionType.USE, FileName);
+            if (_td == null) _td = new TrackerData.clsTrackerData(clsTrackerData.ActionType.CreateReport, FileName);
 			
             if (_td != null)
 			{

@@ -320,7 +320,7 @@ namespace ValneTia.Networking
                     resultat = webClient.DownloadString(urlFile);
                     if (!String.IsNullOrEmpty(resultat))
                     {
-                        if (!this.VerifyChecksumMD5(resultat, Encryption.AsymetricKey.MD5.SourceType.String, file.ChecksumMD5))
+                        if (!this.VerifyChecksumMD5(resultat, Encryption.AsymetricKey.MD5.SourceType.Text, file.ChecksumMD5))
                         {
                             resultat = string.Empty;
                         }
@@ -406,7 +406,7 @@ namespace ValneTia.Networking
             }
 
             if ((source is String) &&
-                ((srcType == Encryption.AsymetricKey.MD5.SourceType.String) || (srcType == Encryption.AsymetricKey.MD5.SourceType.File)))
+                ((srcType == Encryption.AsymetricKey.MD5.SourceType.Text) || (srcType == Encryption.AsymetricKey.MD5.SourceType.File)))
             {
                 string filePath = source as string;
 

@@ -11,7 +11,6 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
     using System.Threading;
     using System.Windows.Forms;
     using ValneTia;
-    using ValneTia.Encrypt;
     using ValneTia.Networking;
     using SoftwareUpgrade.BusinessObject.Enums;
     using SoftwareUpgrade.BusinessObject.Logging;
@@ -272,7 +271,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
             {              
                 // The probe downloader is disposed right away. Only the site registration
                 // survives, and ConnectToServer builds the long-lived downloader.
-                using (HttpDownloader testHttp = new HttpDownloader(WebSite.Url, WebSite.Login, WebSite.Password, isVerboseModeEnabled: false, httpTimeOut: 100))
+                using (HttpDownloader testHttp = new HttpDownloader(WebSite.Url, WebSite.Login, WebSite.Password, impersonated: false, timeout: 100))
                 {
                     //throws exception if the File is not found
                     testHttp.IsResourceAccessible(_paramsMgr.GetVersionFileName());                         
@@ -401,7 +400,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                                 {
                                     if (f.IsCommercialPatch == false)
                                     {
-                                        if (f.PatchLevel == BoPatchLevel.Plvl_Program)
+                                        if (f.PatchLevel == PatchLevels.Program)
                                         {
                                             AppFileUpgradeAvailable = true;
                                         }

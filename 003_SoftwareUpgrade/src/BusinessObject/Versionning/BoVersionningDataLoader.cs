@@ -275,7 +275,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                 else
                 {
                     PatchLevels tempPatchLevel;
-                    fileUpgrade.PatchLevel = Enum.TryParse<PatchLevels>(patchLevel, true, out tempPatchLevel) ? tempPatchLevel : PatchLevels.Admin;
+                    fileUpgrade.PatchLevel = Enum.TryParse<PatchLevels>(patchLevel, true, out tempPatchLevel) ? tempPatchLevel : PatchLevels.Program;
                 }
                 if (Enum.IsDefined(typeof(VersionningCriticityLevel), criticityLevelStr))
                 {
@@ -456,7 +456,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                                 }
                                 else
                                 {
-                                    comparisonVersion = (fileUpgrade.PatchLevel == PatchLevels.Admin) ? currentAppVersion : currentUserpatchVersion;
+                                    comparisonVersion = (fileUpgrade.PatchLevel == PatchLevels.Program) ? currentAppVersion : currentUserpatchVersion;
                                 }
 
                                 if (fileUpgradeVersion.PatchNumber > comparisonVersion.PatchNumber)

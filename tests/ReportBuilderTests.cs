@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Ionic.Zip;
+using ReportBuilder;
+using TrackerData;
+using ValneTia;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The steps ReportBuiderForm takes with clsReportBuilder and clsTrackerData.
+    /// </summary>
+    public class ReportBuilderTests
+    {
+        private static AppMgr Application(TestFolder dir)
+        {
+            var appMgr = new AppMgr();
+            appMgr.ApplicationSet("App_" + Guid.NewGuid().ToString("N"));
+            appMgr.RemoteTrackerSet(dir.Path, "url.xml");
+            return appMgr;
+        }
+
+        private static ListView Attachments(params string[] files)
+        {
+            var list = new ListView();
+            foreach (string file in files)
+                list.Items.Add(new ListViewItem(file));
+            return list;
+        }
+
+        [Fact]
+        public void Send_writes_the_report_folder_with_attachments_and_the_application_files()
+        {
+            using (var dir = new TestFolder())
+            {
+                AppMgr appMgr = Application(dir);
+                var td = new clsTrackerData(clsTrackerData.ActionType.CreateReport, TrackerConfigTests.CreateConfig(dir, false));
+                var rb = new clsReportBuilder(null, td, appMgr);
+                string attachment = dir.File("my notes.txt", "notes");
+                Assert.True(rb.HasAllowedExtension(attachment));
+                Assert.False(rb.HasAllowedExtension(dir.File("tool.EXE", "MZ")));
+
+                td.Subject = "Crash on start";
+                td.Description = "It stops at once";
+                td.UpdateField("category", "Idea");
+                string path = rb.ReportFolderName();
+                string err;
+                Assert.True(rb.SendAttachedFiles(Attachments(attachment), path, out err), err);
+                td.SaveReport(path + clsConfig.ReportShortFileName);
+
+                string folder = Directory.GetDirectories(appMgr.GetReportFolder()).Single();
+                Assert.StartsWith("Report_", Path.GetFileName(folder));
+                Assert.True(rb.ReportsNotSent());
+                string[] files = Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f).ToArray();
+                Assert.Equal(3, files.Length);
+                Assert.EndsWith("_DebugInfos.zip", files[0]);
+                Assert.EndsWith("_mynotes.txt", files[1]);
+                Assert.Equal("info.xml", files[2]);
+                using (var zip = ZipFile.Read(Path.Combine(folder, files[0])))
+                    Assert.Contains(zip.Entries, e => e.FileName.EndsWith("app.log"));
+
+                var sent = new clsTrackerData(clsTrackerData.ActionType.SendReport, Path.Combine(folder, "info.xml"));
+                Assert.Equal("Crash on start", sent.Subject);
+                Assert.Equal("Idea", sent.ReportFields.Find(f => f.Code == "category").Value);
+                Assert.Equal(new[] { files[1], files[0] }, sent.GetFiles().Select(f => f.Name));
+            }
+        }
+
+        [Fact]
+        public void A_draft_is_saved_listed_opened_and_updated()
+        {
+            using (var dir = new TestFolder())
+            {
+                AppMgr appMgr = Application(dir);
+                string config = TrackerConfigTests.CreateConfig(dir, false);
+                var td = new clsTrackerData(clsTrackerData.ActionType.CreateReport, config);
+                var rb = new clsReportBuilder(null, td, appMgr);
+                string attachment = dir.File("trace.txt", "trace");
+
+                td.Subject = "Draft about printing";
+                string path = rb.TempReportFolderName();
+                string draft = path + clsConfig.ReportShortFileName;
+                string err;
+                Assert.True(rb.SendAttachedFiles(Attachments(attachment), path, out err), err);
+                td.SaveReport(draft);
+
+                using (var list = new TempReportsListForm(draft, appMgr.GetTempReportsFolder()))
+                {
+                    Assert.False(list.NoTempReport);
+                    Assert.Equal("Draft about printing", clsTrackerData.DeserializeReportSubject(list.SelectedFileName));
+                    draft = list.SelectedFileName;
+                }
+                Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(draft), "trace.txt")));
+
+                var reopened = new clsTrackerData(clsTrackerData.ActionType.CreateReport, config);
+                System.Collections.Generic.List<clsFile> files;
+                clsReport report = reopened.OpenReport(draft, out files);
+                Assert.Equal("Draft about printing", report.Subject);
+                Assert.Contains(files, f => f.Name.EndsWith("trace.txt"));
+                Assert.Contains(files, f => f.Name.EndsWith("DebugInfos.zip"));
+
+                reopened.Subject = "Draft about printing, updated";
+                reopened.UpdateReport(draft, null);
+                Assert.Equal("Draft about printing, updated", clsTrackerData.DeserializeReportSubject(draft));
+
+                using (var empty = new TempReportsListForm(null, Path.Combine(dir.Path, "none")))
+                    Assert.True(empty.NoTempReport);
+            }
+        }
+    }
+}

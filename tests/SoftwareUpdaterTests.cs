@@ -1,0 +1,89 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Ionic.Zip;
+using SoftwareUpgrade.Models;
+using Xunit;
+
+namespace Tests
+{
+    public class SoftwareUpdaterTests
+    {
+        internal static readonly string UpdaterPath = Path.Combine(Path.GetDirectoryName(typeof(SoftwareUpdaterTests).Assembly.Location), "SoftwareUpdater.exe");
+
+        /// <summary>
+        /// Writes a patch archive holding content.xml and one file to copy into targetDir.
+        /// </summary>
+        internal static void WritePatch(string zipPath, string fileName, string targetDir)
+        {
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry("content.xml", "<patch><content><file><name>" + fileName + "</name><targetDir>" + targetDir + "</targetDir></file></content></patch>");
+                zip.AddEntry(fileName, "patched");
+                zip.Save(zipPath);
+            }
+        }
+
+        internal static string FileUpgrade(string numVers, string patchVersion, string archive, string level)
+        {
+            return "<fileUpgrade><numVers>" + numVers + "</numVers><patchVersion>" + patchVersion + "</patchVersion><archiveFile>" + archive
+                + "</archiveFile><releaseNoteFile>notes.txt</releaseNoteFile><MD5></MD5><criticityLevel>Mandatory</criticityLevel><isCommercialPatch>false</isCommercialPatch><patchLevel>"
+                + level + "</patchLevel></fileUpgrade>";
+        }
+
+        internal static int RunUpdater(string arguments)
+        {
+            using (Process updater = Process.Start(new ProcessStartInfo(UpdaterPath, arguments) { UseShellExecute = false }))
+            {
+                Assert.True(updater.WaitForExit(120000));
+                return updater.ExitCode;
+            }
+        }
+
+        [Fact]
+        public void Patch_mode_installs_the_newer_patches_and_records_the_version()
+        {
+            using (var dir = new TestFolder())
+            {
+                string company = "Co" + Guid.NewGuid().ToString("N"), product = "Product";
+                string download = Path.Combine(dir.Path, "FileUpgrades");
+                string target = Path.Combine(dir.Path, "install");
+                Directory.CreateDirectory(download);
+                WritePatch(Path.Combine(download, "patch1.zip"), "lib.dll", target);
+                WritePatch(Path.Combine(download, "old.zip"), "old.dll", target);
+                File.WriteAllText(Path.Combine(download, "Versions.xml"), "<software-versions><fileUpgradeList>"
+                    + FileUpgrade("1.0.0.0", "1.0.0.0.1", "patch1.zip", "Program")
+                    + FileUpgrade("1.0.0.0", "1.0.0.0.0", "old.zip", "Program")
+                    + FileUpgrade("0.9.0.0", "0.9.0.0.4", "other.zip", "Program")
+                    + "</fileUpgradeList></software-versions>");
+
+                int exitCode = RunUpdater(string.Format("-1 \"{0}\\\\\" \"{1}\\\\\" Versions.xml 0 1.0.0.0.0 1.0.0.0.0 1.0.0.0.0 \"{2}\" \"{3}\" False 0",
+                    target, download, company, product));
+
+                Assert.Equal(0, exitCode);
+                Assert.Equal("patched", File.ReadAllText(Path.Combine(target, "lib.dll")));
+                Assert.False(File.Exists(Path.Combine(target, "old.dll")));
+                var versions = new ProgramAppVersions(company, product);
+                versions.Read();
+                Assert.Equal("1.0.0.0.1", versions.ExtendedApplicationVersion);
+                Assert.Empty(Directory.GetFileSystemEntries(download));
+            }
+        }
+
+        [Fact]
+        public void A_missing_archive_ends_with_an_error_and_keeps_the_download()
+        {
+            using (var dir = new TestFolder())
+            {
+                string download = Path.Combine(dir.Path, "FileUpgrades");
+                Directory.CreateDirectory(download);
+                File.WriteAllText(Path.Combine(download, "Versions.xml"), "<software-versions><fileUpgradeList>"
+                    + FileUpgrade("1.0.0.0", "1.0.0.0.1", "missing.zip", "User") + "</fileUpgradeList></software-versions>");
+
+                Assert.NotEqual(0, RunUpdater(string.Format("-1 \"{0}\" \"{1}\" Versions.xml 0 1.0.0.0.0 1.0.0.0.0 1.0.0.0.0 Co{2} Product False 0",
+                    dir.Path, download, Guid.NewGuid().ToString("N"))));
+                Assert.True(File.Exists(Path.Combine(download, "Versions.xml")));
+            }
+        }
+    }
+}
