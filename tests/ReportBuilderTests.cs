@@ -15,7 +15,7 @@ namespace Tests
     /// </summary>
     public class ReportBuilderTests
     {
-        private static AppMgr Application(TestFolder dir)
+        internal static AppMgr Application(TestFolder dir)
         {
             var appMgr = new AppMgr();
             appMgr.ApplicationSet("App_" + Guid.NewGuid().ToString("N"));
@@ -31,29 +31,36 @@ namespace Tests
             return list;
         }
 
+        /// <summary>
+        /// The Send button's steps for a report with one attachment; returns the report folder.
+        /// </summary>
+        internal static string SendReport(TestFolder dir, AppMgr appMgr)
+        {
+            var td = new clsTrackerData(clsTrackerData.ActionType.CreateReport, TrackerConfigTests.CreateConfig(dir, false));
+            var rb = new clsReportBuilder(null, td, appMgr);
+            string attachment = dir.File("my notes.txt", "notes");
+            Assert.True(rb.HasAllowedExtension(attachment));
+            Assert.False(rb.HasAllowedExtension(dir.File("tool.EXE", "MZ")));
+
+            td.Subject = "Crash on start";
+            td.Description = "It stops at once";
+            td.UpdateField("category", "Idea");
+            string path = rb.ReportFolderName();
+            string err;
+            Assert.True(rb.SendAttachedFiles(Attachments(attachment), path, out err), err);
+            td.SaveReport(path + clsConfig.ReportShortFileName);
+            Assert.True(rb.ReportsNotSent());
+            return Directory.GetDirectories(appMgr.GetReportFolder()).Single();
+        }
+
         [Fact]
         public void Send_writes_the_report_folder_with_attachments_and_the_application_files()
         {
             using (var dir = new TestFolder())
             {
-                AppMgr appMgr = Application(dir);
-                var td = new clsTrackerData(clsTrackerData.ActionType.CreateReport, TrackerConfigTests.CreateConfig(dir, false));
-                var rb = new clsReportBuilder(null, td, appMgr);
-                string attachment = dir.File("my notes.txt", "notes");
-                Assert.True(rb.HasAllowedExtension(attachment));
-                Assert.False(rb.HasAllowedExtension(dir.File("tool.EXE", "MZ")));
+                string folder = SendReport(dir, Application(dir));
 
-                td.Subject = "Crash on start";
-                td.Description = "It stops at once";
-                td.UpdateField("category", "Idea");
-                string path = rb.ReportFolderName();
-                string err;
-                Assert.True(rb.SendAttachedFiles(Attachments(attachment), path, out err), err);
-                td.SaveReport(path + clsConfig.ReportShortFileName);
-
-                string folder = Directory.GetDirectories(appMgr.GetReportFolder()).Single();
                 Assert.StartsWith("Report_", Path.GetFileName(folder));
-                Assert.True(rb.ReportsNotSent());
                 string[] files = Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f).ToArray();
                 Assert.Equal(3, files.Length);
                 Assert.EndsWith("_DebugInfos.zip", files[0]);

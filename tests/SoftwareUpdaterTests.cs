@@ -27,7 +27,7 @@ namespace Tests
         internal static string FileUpgrade(string numVers, string patchVersion, string archive, string level)
         {
             return "<fileUpgrade><numVers>" + numVers + "</numVers><patchVersion>" + patchVersion + "</patchVersion><archiveFile>" + archive
-                + "</archiveFile><releaseNoteFile>notes.txt</releaseNoteFile><MD5></MD5><criticityLevel>Mandatory</criticityLevel><isCommercialPatch>false</isCommercialPatch><patchLevel>"
+                + "</archiveFile><releaseNoteFile>notes.txt</releaseNoteFile><criticityLevel>Mandatory</criticityLevel><isCommercialPatch>false</isCommercialPatch><patchLevel>"
                 + level + "</patchLevel></fileUpgrade>";
         }
 
@@ -83,6 +83,24 @@ namespace Tests
                 Assert.NotEqual(0, RunUpdater(string.Format("-1 \"{0}\" \"{1}\" Versions.xml 0 1.0.0.0.0 1.0.0.0.0 1.0.0.0.0 Co{2} Product False 0",
                     dir.Path, download, Guid.NewGuid().ToString("N"))));
                 Assert.True(File.Exists(Path.Combine(download, "Versions.xml")));
+            }
+        }
+
+        [Fact]
+        public void Setup_mode_started_detached_launches_the_setup_in_its_folder_and_returns()
+        {
+            using (var dir = new TestFolder())
+            {
+                string download = Path.Combine(dir.Path, "Setup");
+                Directory.CreateDirectory(download);
+                UpgradeTests.WriteSetup(Path.Combine(download, "setup.exe"));
+                File.WriteAllText(Path.Combine(download, "Versions.xml"), UpgradeTests.Versions(UpgradeTests.MajorUpgrade("2.0.0.0", "./setup.exe", "")));
+
+                Assert.Equal(0, RunUpdater(string.Format("-1 \"{0}\\\\\" \"{1}\\\\\" Versions.xml 1 1.0.0.0.0 1.0.0.0.0 1.0.0.0.0 Co Product False 1", dir.Path, download)));
+                string ran = Path.Combine(download, "ran.txt");
+                for (int i = 0; i < 60 && !File.Exists(ran); i++)
+                    System.Threading.Thread.Sleep(500);
+                Assert.Equal(download, File.ReadAllText(ran));
             }
         }
     }

@@ -91,12 +91,18 @@ namespace ValneTia
             get
             {
                 ServiceController svcCtrl = new ServiceController("ITBserviceApp");
-                if (svcCtrl != null && svcCtrl.Status == ServiceControllerStatus.Running)
+                try
                 {
-                    return BELSAVELSvc.GetReplicatedDataFolderPath(_ApplicationName);
+                    if (svcCtrl != null && svcCtrl.Status == ServiceControllerStatus.Running)
+                    {
+                        return BELSAVELSvc.GetReplicatedDataFolderPath(_ApplicationName);
+                    }
                 }
-                else
-                    return string.Empty;
+                catch (NotImplementedException)
+                {
+                    // No service manager on this platform: the service counts as not running.
+                }
+                return string.Empty;
             }
         }
         public string ReplicatedNotificationFolderPath

@@ -218,7 +218,16 @@ namespace ValneTia
         public void GrantAccess(string fileLocalFullPath)
         {
             FileInfo fInfo = new FileInfo(fileLocalFullPath);
-            System.Security.AccessControl.FileSecurity fSecurity = fInfo.GetAccessControl();
+            System.Security.AccessControl.FileSecurity fSecurity;
+            try
+            {
+                fSecurity = fInfo.GetAccessControl();
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // No file ACLs on this platform: the file keeps its access rights.
+                return;
+            }
             fSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.ReadAndExecute,
                 InheritanceFlags.None, PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
             fInfo.SetAccessControl(fSecurity);

@@ -48,7 +48,7 @@ namespace SoftwareUpdater
                     // out with ".." is never started.
                     if (!string.IsNullOrEmpty(majorSetupFile) && IsInsideFolder(readingFolderPath, setupFilePath) && File.Exists(setupFilePath))
                     {
-                        var upgradeProcess = Process.Start(new ProcessStartInfo { FileName = setupFilePath, WorkingDirectory = readingFolderPath });
+                        var upgradeProcess = Process.Start(new ProcessStartInfo { FileName = setupFilePath, WorkingDirectory = Path.GetDirectoryName(setupFilePath) });
                         // In async mode the setup's own exit code is never read, and 0 only means
                         // it was launched.
                         if (isAsyncMode)

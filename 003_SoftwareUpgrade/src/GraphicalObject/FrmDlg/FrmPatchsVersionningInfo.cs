@@ -144,7 +144,7 @@ namespace SoftwareUpgrade.GraphicalObject.FrmDlg
 				}
 			}
 
-			if (!btnCancel_Ok_Clicked)
+			if (!btnCancel_Ok_Clicked && this.DialogResult != DialogResult.OK)
 			{
 				this.DialogResult = btnCancel.DialogResult;
 			}

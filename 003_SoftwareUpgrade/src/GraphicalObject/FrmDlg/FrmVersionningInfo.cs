@@ -173,7 +173,7 @@ namespace SoftwareUpgrade.GraphicalObject.FrmDlg
             }
     //Si on a pas cliqué sur OK / Cancel, on donne au dialog le résultat du bouton cancel 
     // (pour que si la fenetre soit fermée via la croix en haut à droite le DialogResult soit Cancel ou Abort selon le cas)
-            if (!btnCancel_Ok_Clicked)
+            if (!btnCancel_Ok_Clicked && this.DialogResult != DialogResult.OK)
                 this.DialogResult = btnCancel.DialogResult;
         }
 
