@@ -57,10 +57,13 @@ namespace Tests
                     + FileUpgrade("0.9.0.0", "0.9.0.0.4", "other.zip", "Program")
                     + "</fileUpgradeList></software-versions>");
 
-                int exitCode = RunUpdater(string.Format("-1 \"{0}\\\\\" \"{1}\\\\\" Versions.xml 0 1.0.0.0.0 1.0.0.0.0 1.0.0.0.0 \"{2}\" \"{3}\" False 0",
-                    target, download, company, product));
-
-                Assert.Equal(0, exitCode);
+                // The updater waits for the upgraded program to end.
+                using (Process program = Process.Start("sleep", "6"))
+                {
+                    Assert.Equal(0, RunUpdater(string.Format("{4} \"{0}\\\\\" \"{1}\\\\\" Versions.xml 0 1.0.0.0.0 1.0.0.0.0 1.0.0.0.0 \"{2}\" \"{3}\" False 0",
+                        target, download, company, product, program.Id)));
+                    Assert.True(program.HasExited);
+                }
                 Assert.Equal("patched", File.ReadAllText(Path.Combine(target, "lib.dll")));
                 Assert.False(File.Exists(Path.Combine(target, "old.dll")));
                 var versions = new ProgramAppVersions(company, product);

@@ -148,8 +148,12 @@ namespace SoftwareUpdater
         {
             try
             {
-                while (Process.GetProcessById(upgradedProcessId) != null)
+                // Each lookup is released: Mono keeps finding an ended process while an earlier
+                // lookup of it is still held.
+                Process upgradedProcess;
+                while ((upgradedProcess = Process.GetProcessById(upgradedProcessId)) != null)
                 {
+                    upgradedProcess.Dispose();
                     Thread.Sleep(500);
 
                 }
