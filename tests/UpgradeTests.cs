@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using System.CodeDom.Compiler;
+using System.Diagnostics;
 using System.IO;
 using Encryption.AsymetricKey;
 using Microsoft.CSharp;
@@ -66,13 +67,13 @@ namespace Tests
                 upgrade.ParamsMgr.SetProductInstallFolder(a[2]); upgrade.ParamsMgr.SetReplicationInstance(appMgr); upgrade.ParamsMgr.SetIsSilentMode(true);
                 int installStatus; System.Console.Write(upgrade.LaunchAndWaitUpgradeProcess(true, out installStatus) + "" "" + installStatus); } }",
                 Path.Combine(folder, "SoftwareUpgrade.dll"), Path.Combine(folder, "ValneTia.dll"));
-            var start = new System.Diagnostics.ProcessStartInfo(host, string.Format("{0} {1} \"{2}\"", company, url, installFolder))
+            var start = new ProcessStartInfo(host, string.Format("{0} {1} \"{2}\"", company, url, installFolder))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 WorkingDirectory = folder
             };
-            using (var process = System.Diagnostics.Process.Start(start))
+            using (var process = Process.Start(start))
             {
                 string output = process.StandardOutput.ReadToEnd();
                 Assert.True(process.WaitForExit(120000));
