@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using Ionic.Zip;
 using SoftwareUpgrade.Models;
 using Xunit;
@@ -51,11 +52,10 @@ namespace Tests
                 Directory.CreateDirectory(download);
                 WritePatch(Path.Combine(download, "patch1.zip"), "lib.dll", target);
                 WritePatch(Path.Combine(download, "old.zip"), "old.dll", target);
-                File.WriteAllText(Path.Combine(download, "Versions.xml"), "<software-versions><fileUpgradeList>"
-                    + FileUpgrade("1.0.0.0", "1.0.0.0.1", "patch1.zip", "Program")
-                    + FileUpgrade("1.0.0.0", "1.0.0.0.0", "old.zip", "Program")
-                    + FileUpgrade("0.9.0.0", "0.9.0.0.4", "other.zip", "Program")
-                    + "</fileUpgradeList></software-versions>");
+                File.WriteAllText(Path.Combine(download, "Versions.xml"), UpgradeTests.Versions(UpgradeTests.FileUpgrades(
+                    FileUpgrade("1.0.0.0", "1.0.0.0.1", "patch1.zip", "Program"),
+                    FileUpgrade("1.0.0.0", "1.0.0.0.0", "old.zip", "Program"),
+                    FileUpgrade("0.9.0.0", "0.9.0.0.4", "other.zip", "Program"))));
 
                 // The updater waits for the upgraded program to end.
                 using (Process program = Process.Start("sleep", "6"))
@@ -80,8 +80,8 @@ namespace Tests
             {
                 string download = Path.Combine(dir.Path, "FileUpgrades");
                 Directory.CreateDirectory(download);
-                File.WriteAllText(Path.Combine(download, "Versions.xml"), "<software-versions><fileUpgradeList>"
-                    + FileUpgrade("1.0.0.0", "1.0.0.0.1", "missing.zip", "User") + "</fileUpgradeList></software-versions>");
+                File.WriteAllText(Path.Combine(download, "Versions.xml"),
+                    UpgradeTests.Versions(UpgradeTests.FileUpgrades(FileUpgrade("1.0.0.0", "1.0.0.0.1", "missing.zip", "User"))));
 
                 Assert.NotEqual(0, RunUpdater(string.Format("-1 \"{0}\" \"{1}\" Versions.xml 0 1.0.0.0.0 1.0.0.0.0 1.0.0.0.0 Co{2} Product False 0",
                     dir.Path, download, Guid.NewGuid().ToString("N"))));
@@ -102,7 +102,7 @@ namespace Tests
                 Assert.Equal(0, RunUpdater(string.Format("-1 \"{0}\\\\\" \"{1}\\\\\" Versions.xml 1 1.0.0.0.0 1.0.0.0.0 1.0.0.0.0 Co Product False 1", dir.Path, download)));
                 string ran = Path.Combine(download, "ran.txt");
                 for (int i = 0; i < 60 && !File.Exists(ran); i++)
-                    System.Threading.Thread.Sleep(500);
+                    Thread.Sleep(500);
                 Assert.Equal(download, File.ReadAllText(ran));
             }
         }

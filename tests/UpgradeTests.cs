@@ -52,11 +52,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs a host application started in its own folder, beside SoftwareUpdater.exe, as the
-        /// library expects: it checks the server in silent mode with LaunchAndWaitUpgradeProcess and
-        /// prints the status and the install status.
+        /// A host application, compiled once into the test folder beside SoftwareUpdater.exe: it
+        /// checks the server in silent mode with LaunchAndWaitUpgradeProcess and prints the status
+        /// and the install status.
         /// </summary>
-        private static string RunSilentHost(string company, string url, string installFolder)
+        private static readonly Lazy<string> SilentHost = new Lazy<string>(() =>
         {
             string folder = Path.GetDirectoryName(SoftwareUpdaterTests.UpdaterPath);
             string host = Path.Combine(folder, "UpgradeHost.exe");
@@ -67,11 +67,20 @@ namespace Tests
                 upgrade.ParamsMgr.SetProductInstallFolder(a[2]); upgrade.ParamsMgr.SetReplicationInstance(appMgr); upgrade.ParamsMgr.SetIsSilentMode(true);
                 int installStatus; System.Console.Write(upgrade.LaunchAndWaitUpgradeProcess(true, out installStatus) + "" "" + installStatus); } }",
                 Path.Combine(folder, "SoftwareUpgrade.dll"), Path.Combine(folder, "ValneTia.dll"));
+            return host;
+        });
+
+        /// <summary>
+        /// Runs the host started in its own folder, as the library expects.
+        /// </summary>
+        private static string RunSilentHost(string company, string url, string installFolder)
+        {
+            string host = SilentHost.Value;
             var start = new ProcessStartInfo(host, string.Format("{0} {1} \"{2}\"", company, url, installFolder))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
-                WorkingDirectory = folder
+                WorkingDirectory = Path.GetDirectoryName(host)
             };
             using (var process = Process.Start(start))
             {
