@@ -50,6 +50,14 @@ namespace Tests
                 Assert.Equal(hello, MD5.ComputeHash(new MemoryStream(Encoding.ASCII.GetBytes("hello"))));
                 // A string source asked for as a stream gives no digest.
                 Assert.Equal(string.Empty, MD5.ComputeHash(file, MD5.SourceType.Stream));
+
+                // Text is hashed as its UTF-8 file is.
+                Assert.Equal(MD5.ComputeHash(dir.File("cafe.txt", "café"), MD5.SourceType.File), MD5.ComputeHash("café", MD5.SourceType.Text));
+                // A file another program reads is hashed; one it holds alone is an error, not an empty hash.
+                using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    Assert.Equal(hello, MD5.ComputeHash(file, MD5.SourceType.File));
+                using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None))
+                    Assert.Throws<IOException>(() => MD5.ComputeHash(file, MD5.SourceType.File));
             }
         }
     }

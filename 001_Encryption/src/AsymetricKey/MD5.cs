@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using System.Text;
 
 #endregion
 
@@ -52,16 +53,14 @@ namespace Encryption.AsymetricKey
                             {
                                 case SourceType.Text:
                                     {
-                                        byte[] buffer = new byte[src.Length];
-                                        for (int i = 0; i < src.Length; i++) buffer[i] = (byte)src[i];
-                                        digest = obj.ComputeHash(buffer);
+                                        digest = obj.ComputeHash(Encoding.UTF8.GetBytes(src));
                                         break;
                                     }
                                 case SourceType.File:
                                     {
                                         if (File.Exists(src))
                                         {
-                                            using (Stream stream = new FileStream(src, FileMode.Open))
+                                            using (Stream stream = new FileStream(src, FileMode.Open, FileAccess.Read))
                                             {
                                                 if (stream != null && stream.CanRead)
                                                 {
@@ -82,7 +81,10 @@ namespace Encryption.AsymetricKey
                 }
 
             }
-            catch { }
+            finally
+            {
+                obj.Clear();
+            }
 
             return BitConverter.ToString(digest).Replace("-", string.Empty);
         }
