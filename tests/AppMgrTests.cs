@@ -58,6 +58,8 @@ namespace Tests
 
             // A version file name is required once a server is given.
             Assert.True(appMgr.ApplicationSet("App_" + Guid.NewGuid().ToString("N")));
+            // No reports folder until the tracker folder is set.
+            Assert.Equal(string.Empty, appMgr.GetReportFolder());
             Assert.False(appMgr.SoftwareUpgradeSet("http://127.0.0.1/", "u", "p", " "));
             Assert.True(appMgr.SoftwareUpgradeSet(null, null, null, null));
         }

@@ -27,6 +27,8 @@ namespace Tests
 
                 using (var stream = downloader.DownloadFile(new SignedFile("setup.bin", null)))
                     Assert.Equal("setup content", new StreamReader(stream).ReadToEnd());
+                using (var stream = downloader.DownloadFile(new SignedFile("setup.bin", md5)))
+                    Assert.Equal("setup content", new StreamReader(stream).ReadToEnd());
                 Assert.Null(downloader.DownloadFile(new SignedFile("setup.bin", "0123456789ABCDEF0123456789ABCDEF")));
 
                 Assert.Equal("setup content", downloader.DownloadFileString(new SignedFile("setup.bin", md5)));

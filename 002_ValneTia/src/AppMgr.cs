@@ -90,17 +90,23 @@ namespace ValneTia
         {
             get
             {
-                ServiceController svcCtrl = new ServiceController("ITBserviceApp");
-                try
+                using (ServiceController svcCtrl = new ServiceController("ITBserviceApp"))
                 {
-                    if (svcCtrl != null && svcCtrl.Status == ServiceControllerStatus.Running)
+                    try
                     {
-                        return BELSAVELSvc.GetReplicatedDataFolderPath(_ApplicationName);
+                        if (svcCtrl != null && svcCtrl.Status == ServiceControllerStatus.Running)
+                        {
+                            return BELSAVELSvc.GetReplicatedDataFolderPath(_ApplicationName);
+                        }
                     }
-                }
-                catch (NotImplementedException)
-                {
-                    // No service manager on this platform: the service counts as not running.
+                    catch (NotImplementedException)
+                    {
+                        // No service manager on this platform: the service counts as not running.
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // The service is not installed: it counts as not running.
+                    }
                 }
                 return string.Empty;
             }
@@ -325,7 +331,7 @@ namespace ValneTia
                 XmlNode RemoteTrackerNode = GetSonNode(ApplicationNode, Constants.xmlRemoteTracker);
                 XmlNode FolderPathNode = GetSonNode(RemoteTrackerNode, Constants.xmlRemoteTrackerFolderPath);
 
-                if (FolderPathNode != null)
+                if (FolderPathNode != null && !string.IsNullOrEmpty(FolderPathNode.InnerText))
                 {                    
                     reportFolderPath = Path.Combine(FolderPathNode.InnerText, ReportsFolderName);
                     if (!Directory.Exists(reportFolderPath))

@@ -69,8 +69,11 @@ namespace ValneTia
             var applicationPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             LoadLogConfig(Path.Combine(applicationPath, "ValneTiaLogger.config"));
 
-            ITBserviceAppXmlMutex = CreateGlobalMutex(ITBserviceAppXmlMutexName);
-            NotificationServiceMutex = CreateGlobalMutex(NotificationServiceMutexName);
+            // The mutexes are shared by every instance: a second one keeps those already created.
+            if (ITBserviceAppXmlMutex == null)
+                ITBserviceAppXmlMutex = CreateGlobalMutex(ITBserviceAppXmlMutexName);
+            if (NotificationServiceMutex == null)
+                NotificationServiceMutex = CreateGlobalMutex(NotificationServiceMutexName);
             GetITBserviceAppXmlContent();
         }
 

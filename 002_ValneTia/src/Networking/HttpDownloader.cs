@@ -241,9 +241,26 @@ namespace ValneTia.Networking
                 try
                 {
                     downloadedStream = webClient.OpenRead(urlFile);
+                    if (!String.IsNullOrEmpty(file.ChecksumMD5))
+                    {
+                        // The network stream is read once only: the content is checked in memory,
+                        // and that copy is returned.
+                        MemoryStream checkedStream = new MemoryStream();
+                        using (downloadedStream)
+                        {
+                            downloadedStream.CopyTo(checkedStream);
+                        }
+                        checkedStream.Position = 0;
+                        downloadedStream = checkedStream;
+                    }
                     if (!VerifyChecksumMD5(downloadedStream, Encryption.AsymetricKey.MD5.SourceType.Stream, file.ChecksumMD5))
                     {
+                        downloadedStream.Close();
                         return null;
+                    }
+                    if (downloadedStream.CanSeek)
+                    {
+                        downloadedStream.Position = 0;
                     }
                 }
                 catch (Exception ex)
@@ -433,7 +450,16 @@ namespace ValneTia.Networking
                 return true;
             }
 
-            string computedMD5 = Encryption.AsymetricKey.MD5.ComputeHash(source, srcType);
+            string computedMD5;
+            try
+            {
+                computedMD5 = Encryption.AsymetricKey.MD5.ComputeHash(source, srcType);
+            }
+            catch (Exception ex)
+            {
+                ITBsvcLogger.FileLogger.Error(String.Format("HttpDownloader.VerifyChecksumMD5(): Error: MD5 not computed :\r\n{0}", ITBservice.GetExceptionFullMessage(ex)));
+                return false;
+            }
 
             if (!computedMD5.ToUpper().Equals(checksumMD5.ToUpper()))
             {
@@ -558,6 +584,10 @@ namespace ValneTia.Networking
 
         private void InitAsyncTimeoutTimer()
         {
+            if (this.asyncDownloadTimoutTimer != null)
+            {
+                this.asyncDownloadTimoutTimer.Dispose();
+            }
             this.asyncDownloadTimoutTimer = new System.Timers.Timer(100000);
             this.asyncDownloadTimoutTimer.Elapsed += OnAsyncDownloadTimoutTimerElapsed;
         }
@@ -583,6 +613,8 @@ namespace ValneTia.Networking
 
         void webClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            // The download is over: its timeout must not cancel a later one.
+            this.asyncDownloadTimoutTimer.Stop();
             AsyncCompletedEventArgs result = e;
 
             if (result != null && 
