@@ -71,15 +71,21 @@ namespace TrackerData
             String outProxyServer = string.Empty;
             Int32 outProxyPort = 0;
             // Impersonation is undone only when it succeeded, since undoImpersonation would fail
-            // on a null context.
+            // on a null context, and also when the proxy lookup throws.
             if (SetImpersonation())
             {
-                if (GetProxyFromUserProcess(Url, out outProxyServer, out outProxyPort))
+                try
                 {
-                    this.ProxyAdress = outProxyServer;
-                    this.ProxyPort = outProxyPort;
+                    if (GetProxyFromUserProcess(Url, out outProxyServer, out outProxyPort))
+                    {
+                        this.ProxyAdress = outProxyServer;
+                        this.ProxyPort = outProxyPort;
+                    }
                 }
-                undoImpersonation();
+                finally
+                {
+                    undoImpersonation();
+                }
             }
         }
         /// <summary>

@@ -153,6 +153,8 @@ namespace TrackerData
             catch (Exception exc)
             {
                 ServerResponse = exc.Message;
+                // An HTTP error status carries a response, closed below.
+                pWebResponse = (exc as WebException)?.Response;
             }
 
             if (bReturn)
@@ -192,15 +194,17 @@ namespace TrackerData
             byte[] Buffer = null;
             try
             {
-                // The client is disposed only on success.
                 Buffer = pWebClient.UploadFile(Connection.UrlUpload, "POST", FileName);
-                pWebClient.Dispose();
                 ServerResponse = Encoding.UTF8.GetString(Buffer, 0, Buffer.Length);
                 return true;
             }
             catch (Exception exc)
             {
                 ServerResponse = exc.GetBaseException().Message;
+            }
+            finally
+            {
+                pWebClient.Dispose();
             }
             return false;
         }

@@ -366,9 +366,9 @@ namespace TrackerData
             if (Root == null)
             {
                 Abort(string.Format("Root node \"{0}\" not found in \"{1}\".", C_Connections, urlFile));
+                // Under COM, Abort only logs: no connection is returned.
+                return Servers;
             }
-            // If the load or the root lookup aborted under COM, execution reaches here with a null
-            // root and throws.
             var ConnectionsList = Root.SelectNodes(C_Connection);
             if (ConnectionsList == null || ConnectionsList.Count == 0)
             {
@@ -763,8 +763,9 @@ namespace TrackerData
                 XmlNodeList deletedValueNodes;
                 deletedValueNodes = GetNodes(theFieldNode, C_Value);
                 // Existing values are removed before the new list is written, so values are
-                // replaced rather than merged.
-                foreach (XmlNode deletedValueNode in deletedValueNodes)
+                // replaced rather than merged. The selected nodes are listed first, since removing
+                // a node ends the lazily read selection.
+                foreach (XmlNode deletedValueNode in deletedValueNodes.Cast<XmlNode>().ToList())
                     deletedValueNode.ParentNode.RemoveChild(deletedValueNode);
                 for (int i = 0; i <= FieldValues.GetUpperBound(0); i++)
                 {
