@@ -58,7 +58,8 @@ namespace Tests
         {
             using (var dir = new TestFolder())
             {
-                string folder = SendReport(dir, Application(dir));
+                AppMgr appMgr = Application(dir);
+                string folder = SendReport(dir, appMgr);
 
                 Assert.StartsWith("Report_", Path.GetFileName(folder));
                 string[] files = Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f).ToArray();
@@ -73,6 +74,36 @@ namespace Tests
                 Assert.Equal("Crash on start", sent.Subject);
                 Assert.Equal("Idea", sent.ReportFields.Find(f => f.Code == "category").Value);
                 Assert.Equal(new[] { files[1], files[0] }, sent.GetFiles().Select(f => f.Name));
+
+                // Accented letters lose their accents; letters with no ASCII form become "_".
+                var td = new clsTrackerData(clsTrackerData.ActionType.CreateReport, TrackerConfigTests.CreateConfig(dir, false));
+                string err;
+                Assert.True(new clsReportBuilder(null, td, appMgr).SendAttachedFiles(Attachments(dir.File("résumé Привет.txt", "cv")), dir.Path, out err), err);
+                Assert.EndsWith("_resume______.txt", td.GetFiles().Single().Name);
+            }
+        }
+
+        [Fact]
+        public void The_window_saves_a_draft_with_a_combo_left_unselected()
+        {
+            using (var dir = new TestFolder())
+            {
+                AppMgr appMgr = Application(dir);
+                string config = TrackerConfigTests.CreateConfig(dir, false);
+                var td = new clsTrackerData(clsTrackerData.ActionType.CreateConfig, config);
+                Assert.True(td.SetFieldValues("category", new[] { "Bug", "Idea" }, -1));
+                Assert.True(td.Save(config));
+
+                using (var form = new ReportBuiderForm(config, appMgr))
+                {
+                    form.Show();
+                    Control subject = form.Controls.Find("txtSubject", true).Single();
+                    subject.Text = "Printing fails";
+                    subject.Tag = true;
+                    ((Button)form.Controls.Find("btnSave", true).Single()).PerformClick();
+                }
+                string draft = Directory.GetFiles(appMgr.GetTempReportsFolder(), clsConfig.ReportShortFileName, SearchOption.AllDirectories).Single();
+                Assert.Equal("Printing fails", clsTrackerData.DeserializeReportSubject(draft));
             }
         }
 

@@ -57,7 +57,7 @@ namespace ReportBuilder
                {
                    errMsg = string.Format("The file extension \"{0}\" is not allowed.", _rb.FileExtension(filePath));
                }
-               else if (size / mega > filesParams.AttachedFileMaxSize)
+               else if (size > filesParams.AttachedFileMaxSize * mega)
                {
                    errMsg = string.Format("The file size {0} exceed the size limit {1}",_rb.FileSizeToDisplay(size),_rb.FileSizeToDisplay(filesParams.AttachedFileMaxSize * mega));
                }
@@ -361,10 +361,9 @@ namespace ReportBuilder
            if (txtDescription.Tag != null && !string.IsNullOrWhiteSpace(txtDescription.Text)) _td.Description = txtDescription.Text;
            foreach (Control ctrl in pnlCombos.Controls)
            {
-               if (ctrl is ComboBox)
+               // A combo left unselected leaves its field without a value.
+               if (ctrl is ComboBox && ((ComboBox)ctrl).SelectedItem != null)
                {
-                   // Every combo must have a selected item here, because SelectedItem is cast and
-                   // its Code read with no null check.
                    _td.UpdateField((string)ctrl.Tag, ((TrackerData.clsValue)((ComboBox)ctrl).SelectedItem).Code);
                }
            }

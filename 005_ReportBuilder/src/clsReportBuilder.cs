@@ -179,16 +179,17 @@ namespace ReportBuilder
         #region Private methods
         private string RenderFileName(string FileName)
         {
-            // Convert cyrillic symbols to ASCII symbols
-            byte[] icsBytes = Encoding.GetEncoding(1251).GetBytes(FileName);
-            // Bytes above 127 are not ASCII and decode as "?" characters.
-            string result = Encoding.ASCII.GetString(icsBytes);
+            // Remove accents first, as the conversion below turns accented letters into "?"
+            string result = _td.RemoveAccents(FileName);
+
+            // Convert to ASCII symbols through the cyrillic code page
+            byte[] icsBytes = Encoding.GetEncoding(1251).GetBytes(result);
+            // Bytes above 127 are not ASCII and decode as "?" characters, which file names can't
+            // hold: they become "_".
+            result = Encoding.ASCII.GetString(icsBytes).Replace("?", "_");
 
             // Remove spaces
             result = result.Replace(" ", "");
-
-            // Remove accents
-            result = _td.RemoveAccents(result);
             // Add datetime stamp
             result = DateTime.Now.ToString("yyMMdHHmmss") + "_" + result;
 
