@@ -187,6 +187,9 @@ namespace Tests
                 dir.File("Versions.xml", Versions(FileUpgrades(SoftwareUpdaterTests.FileUpgrade("1.0.0.0", "1.0.0.0.x", "p.zip", "User"))));
                 Assert.True(upgrade.ParamsMgr.SetVersionFileName("Versions.xml"));
                 Assert.Equal(UpdateStatusCode.Err_load_XmlFile_bad_num_version, upgrade.GetVersionStatus(out days));
+
+                dir.File("Versions.xml", Versions(MajorUpgrade("2.0.x", "./setup.exe", "")));
+                Assert.Equal(UpdateStatusCode.Err_load_XmlFile_bad_num_version, upgrade.GetVersionStatus(out days));
             }
         }
 
@@ -266,7 +269,10 @@ namespace Tests
             {
                 SoftwareUpdaterTests.WritePatch(Path.Combine(server.Folder, "patch1.zip"), "lib.dll", dir.Path);
                 server.File("notes.txt", "Fixes printing");
-                server.File("Versions.xml", Versions(FileUpgrades(SoftwareUpdaterTests.FileUpgrade("1.0.0.0", "1.0.0.0.1", "patch1.zip", "Program"))));
+                server.File("notes.pdf", "%PDF");
+                // A release note that is neither text nor RTF is left out of the notes shown.
+                server.File("Versions.xml", Versions(FileUpgrades(SoftwareUpdaterTests.FileUpgrade("1.0.0.0", "1.0.0.0.1", "patch1.zip", "Program"),
+                    SoftwareUpdaterTests.FileUpgrade("1.0.0.0", "1.0.0.0.2", "patch1.zip", "Program").Replace("notes.txt", "notes.pdf"))));
                 string company = NewCompany();
                 ISoftwareUpgrade upgrade = Upgrade(company, dir.Path);
                 upgrade.ParamsMgr.SetReplicationInstance(Replication(company, server.Url));

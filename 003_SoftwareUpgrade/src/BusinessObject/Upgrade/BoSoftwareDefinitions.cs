@@ -77,9 +77,11 @@ namespace SoftwareUpgrade.BusinessObject.Upgrade
 
         public static string getLogMessage(UpdateStatusCode statusCode)
         {
-            // The check and fill are not locked, so two first calls on different threads can both
-            // run the fill, and the second Add of a key throws.
-            if (_logMessage.Count == 0) initLogMessageList();
+            // The check and fill are locked, so a first call on another thread waits for the full table.
+            lock (_logMessage)
+            {
+                if (_logMessage.Count == 0) initLogMessageList();
+            }
 
             string logMessage = string.Empty;
             // On a missing key TryGetValue writes null over the empty-string default.

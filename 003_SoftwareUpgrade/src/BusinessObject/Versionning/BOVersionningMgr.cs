@@ -550,6 +550,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                     //Dipslay application information and ask question to user about installing the new software version
                     frmVersioningInfo = new FrmVersionningInfo(_paramsMgr, this, _webFilesDownloader);
                     frmUserResult = frmVersioningInfo.ShowDialog();
+                    frmVersioningInfo.Dispose();
                 }
 
                 if ((_paramsMgr.IsSilentMode() || frmUserResult == DialogResult.OK))
@@ -605,13 +606,6 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                         SupgdLogger.FileLogger.Error("Error while trying to download/install the setup file.\r\nException raised: " + ITBservice.GetExceptionFullMessage(ex));
                         throw new BoVersionningException(UpdateStatusCode.Err_unable_to_download_launch_setup_file, ex);
                     }
-                    finally
-                    {
-                        if (frmVersioningInfo != null)
-                        {
-                            frmVersioningInfo.Dispose();
-                        }
-                    }
                 }
                 else if (frmUserResult == DialogResult.Abort) // User says "No I don't  want this"
                 {
@@ -649,6 +643,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                     {
                         frmPatchsVersioningInfo = new frmPatchsVersionningInfo(_paramsMgr, this, _webFilesDownloader);
                         frmUserResult = frmPatchsVersioningInfo.ShowDialog();
+                        frmPatchsVersioningInfo.Dispose();
                     }
                 }
 
@@ -735,13 +730,6 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                     {
                         SupgdLogger.FileLogger.Error("Error while trying to download/unzip the archive file.\r\nException raised: " + ITBservice.GetExceptionFullMessage(ex));
                         throw new BoVersionningException(UpdateStatusCode.Err_unable_to_download_unzip_archive_file, ex);
-                    }
-                    finally
-                    {
-                        if (frmPatchsVersioningInfo != null)
-                        {
-                            frmPatchsVersioningInfo.Dispose();
-                        }
                     }
                 }
                 else if (frmUserResult == DialogResult.Abort) // User says "No I don't  want this"
@@ -1169,7 +1157,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
 
                 // The file name is relative and resolved against the working directory, which is
                 // the startup folder. The updater must therefore sit next to this executable.
-                Process p = new Process
+                using (Process p = new Process
                 {
                     StartInfo = 
                     {
@@ -1177,8 +1165,10 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                         WorkingDirectory = Application.StartupPath,
                         FileName = "SoftwareUpdater.exe"
                     }
-                };
-                p.Start();
+                })
+                {
+                    p.Start();
+                }
 
             }
             catch (InvalidOperationException ex)
@@ -1305,16 +1295,18 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                                  + productName + " "
                                  + commercialOnly + " " + attachedProcessFlag;
 
-                Process softwareUpdater = new Process();
-                softwareUpdater.StartInfo.Arguments = arguments;
-                softwareUpdater.StartInfo.WorkingDirectory = Application.StartupPath;
-                softwareUpdater.StartInfo.FileName = "SoftwareUpdater.exe";
-                softwareUpdater.Start();
-                // WaitForExit blocks the calling thread, including the UI thread if called from
-                // there, for as long as the updater runs.
-                softwareUpdater.WaitForExit();
+                using (Process softwareUpdater = new Process())
+                {
+                    softwareUpdater.StartInfo.Arguments = arguments;
+                    softwareUpdater.StartInfo.WorkingDirectory = Application.StartupPath;
+                    softwareUpdater.StartInfo.FileName = "SoftwareUpdater.exe";
+                    softwareUpdater.Start();
+                    // WaitForExit blocks the calling thread, including the UI thread if called from
+                    // there, for as long as the updater runs.
+                    softwareUpdater.WaitForExit();
 
-                return softwareUpdater.ExitCode;
+                    return softwareUpdater.ExitCode;
+                }
             }
             catch (InvalidOperationException ex)
             {
@@ -1712,7 +1704,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
         /// </summary>
         public void Dispose()
         {
-            // Only the downloader is released. The mutex and the dialogs are not touched here.
+            // The downloader and the mutex are released. The dialogs are released once answered.
             this.Dispose(true);
             GC.SuppressFinalize(this);
         }
@@ -1731,6 +1723,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                     _webFilesDownloader.Dispose();
                     _webFilesDownloader = null;
                 }
+                _checkVersionSyncMutex.Close();
 
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.IO;
 using System.Xml;
@@ -134,7 +135,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                 majorUpgrade.FileSize = _webFileDownloader.GetFileSize(setupFileStr);
                 majorUpgrade.ReleaseNotesFilePath = releaseNoteFileStr;
                 majorUpgrade.ReleaseNotesChecksum = releaseNoteChecksumStr;
-                if (Enum.IsDefined(typeof(VersionningCriticityLevel), critLvlStr))
+                if (Enum.GetNames(typeof(VersionningCriticityLevel)).Contains(critLvlStr, StringComparer.OrdinalIgnoreCase))
                 {
                     majorUpgrade.Criticity = (VersionningCriticityLevel)Enum.Parse(typeof(VersionningCriticityLevel), critLvlStr, true);
                 }
@@ -206,7 +207,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                 minorUpgrade.FileSize = _webFileDownloader.GetFileSize(setupFileStr);
                 minorUpgrade.ReleaseNotesFilePath = releaseNoteFileStr;
                 minorUpgrade.ReleaseNotesChecksum = releaseNoteChecksumStr;
-                if (Enum.IsDefined(typeof(VersionningCriticityLevel), critLvlStr))
+                if (Enum.GetNames(typeof(VersionningCriticityLevel)).Contains(critLvlStr, StringComparer.OrdinalIgnoreCase))
                 {
                     minorUpgrade.Criticity = (VersionningCriticityLevel)Enum.Parse(typeof(VersionningCriticityLevel), critLvlStr, true);
                 }
@@ -277,7 +278,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                     PatchLevels tempPatchLevel;
                     fileUpgrade.PatchLevel = Enum.TryParse<PatchLevels>(patchLevel, true, out tempPatchLevel) ? tempPatchLevel : PatchLevels.Program;
                 }
-                if (Enum.IsDefined(typeof(VersionningCriticityLevel), criticityLevelStr))
+                if (Enum.GetNames(typeof(VersionningCriticityLevel)).Contains(criticityLevelStr, StringComparer.OrdinalIgnoreCase))
                 {
                     fileUpgrade.Criticity = (VersionningCriticityLevel)Enum.Parse(typeof(VersionningCriticityLevel), criticityLevelStr, true);
                 }
@@ -482,7 +483,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                     SupgdLogger.FileLogger.Error(
                         "Error while parsing file upgrade in XML file on Node: " + mainXmlTag + "/fileUpgrade.\r\n" +
                         "Exception raised: " + ITBservice.GetExceptionFullMessage(ex));
-                    throw new BoVersionningException(UpdateStatusCode.Err_load_XmlFile_parse_major_upgrade_error, ex);
+                    throw new BoVersionningException(UpdateStatusCode.Err_load_XmlFile_parse_file_upgrade_error, ex);
                 }
             }
             if (!hasNode)
@@ -515,7 +516,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                 }
                 SupgdLogger.FileLogger.Error(
                                     "Error while parsing XML file on Node(s) : " + nodeName);
-                throw new BoVersionningException(UpdateStatusCode.Err_load_XmlFile_parse_error);
+                throw;
             }
             catch (Exception ex)
             {

@@ -91,11 +91,10 @@ namespace SoftwareUpgrade.GraphicalObject.FrmDlg
 							break;
 
 						case ".txt":
-							rtbReleaseNotes.Text += _webFilesDownloader.DownloadFileAsString(new SignedFile(fileUpgrade.ReleaseNotesFilePath, fileUpgrade.ReleaseNotesChecksum)) + "\r\n\r\n";
+							rtbReleaseNotes.AppendText(_webFilesDownloader.DownloadFileAsString(new SignedFile(fileUpgrade.ReleaseNotesFilePath, fileUpgrade.ReleaseNotesChecksum)) + "\r\n\r\n");
 							break;
 
 						default:
-							rtbReleaseNotes.Clear();
 							break;
 					}
 
