@@ -43,8 +43,8 @@ namespace SoftwareUpdater
 
         public ExtendedAppVersion(string Version)
         {
-            Regex regPatchVersion = new Regex(@"^\d+.\d+.\d+.\d+$");
-            Regex regExtVersionNoPatch = new Regex(@"^\d+.\d+.\d+.\d+.\d+$");
+            Regex regPatchVersion = new Regex(@"^\d+\.\d+\.\d+\.\d+$");
+            Regex regExtVersionNoPatch = new Regex(@"^\d+\.\d+\.\d+\.\d+\.\d+$");
             if (!(regExtVersionNoPatch.IsMatch(Version) || regPatchVersion.IsMatch(Version)))
             {
                 throw new ArgumentException(

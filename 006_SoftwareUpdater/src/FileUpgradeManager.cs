@@ -169,6 +169,7 @@ namespace SoftwareUpdater
                             SupdtLogger.FileLogger.Info("Pop notification: "+str.ToString());
                             var notification = new NotificationForm { NotificationText = str.ToString() };
                             notification.ShowDialog();
+                            notification.Dispose();
                         }
                         ClearFolderContent(readingFolderPath);
 
@@ -181,6 +182,7 @@ namespace SoftwareUpdater
                             SupdtLogger.FileLogger.Error("Pop notification: "+ex.Message);
                             var notification = new NotificationForm { BackColor = Color.FromArgb((byte)235, (byte)91, (byte)37), NotificationText = ex.Message };
                             notification.ShowDialog();
+                            notification.Dispose();
                         }
                     }
                     catch (Exception ex)
@@ -190,6 +192,7 @@ namespace SoftwareUpdater
                             SupdtLogger.FileLogger.Error("Pop notification: "+ex.Message);
                             var notification = new NotificationForm { BackColor = Color.FromArgb((byte)235, (byte)91, (byte)37), NotificationText = "Error during patches installation. Please check install logs.\r\n" + ex.Message };
                             notification.ShowDialog();
+                            notification.Dispose();
                         }
                     }
                     finally

@@ -69,6 +69,10 @@ namespace SoftwareUpdater
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                t.Dispose();
+            }
             base.Dispose(disposing);
         }
 

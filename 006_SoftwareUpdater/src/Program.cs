@@ -51,8 +51,8 @@ namespace SoftwareUpdater
         {
             LoadLogConfig(Path.Combine(Application.StartupPath, "SoftwareUpdaterLogger.config"));
             var argument = Environment.GetCommandLineArgs();
-            var regPatchVersion = new Regex(@"^\d+.\d+.\d+.\d+$");
-            var regExtVersionNoPatch = new Regex(@"^\d+.\d+.\d+.\d+.\d+$");
+            var regPatchVersion = new Regex(@"^\d+\.\d+\.\d+\.\d+$");
+            var regExtVersionNoPatch = new Regex(@"^\d+\.\d+\.\d+\.\d+\.\d+$");
 
             try
             {
@@ -141,7 +141,7 @@ namespace SoftwareUpdater
         private static void Application_ApplicationExit(object sender, EventArgs e)
         {
             Application.Idle -= Application_Idle;
-            Application.ApplicationExit -= Application_Idle;
+            Application.ApplicationExit -= Application_ApplicationExit;
         }
 
         private static void Application_Idle(object sender, EventArgs e)

@@ -48,16 +48,18 @@ namespace SoftwareUpdater
                     // out with ".." is never started.
                     if (!string.IsNullOrEmpty(majorSetupFile) && IsInsideFolder(readingFolderPath, setupFilePath) && File.Exists(setupFilePath))
                     {
-                        var upgradeProcess = Process.Start(new ProcessStartInfo { FileName = setupFilePath, WorkingDirectory = Path.GetDirectoryName(setupFilePath) });
-                        // In async mode the setup's own exit code is never read, and 0 only means
-                        // it was launched.
-                        if (isAsyncMode)
-                            exitCode = 0;
-                        else
+                        using (var upgradeProcess = Process.Start(new ProcessStartInfo { FileName = setupFilePath, WorkingDirectory = Path.GetDirectoryName(setupFilePath) }))
                         {
-                            // Blocks until setup exits, with no time limit.
-                            upgradeProcess.WaitForExit();
-                            exitCode = upgradeProcess.ExitCode;
+                            // In async mode the setup's own exit code is never read, and 0 only means
+                            // it was launched.
+                            if (isAsyncMode)
+                                exitCode = 0;
+                            else
+                            {
+                                // Blocks until setup exits, with no time limit.
+                                upgradeProcess.WaitForExit();
+                                exitCode = upgradeProcess.ExitCode;
+                            }
                         }
                     }
                 }
