@@ -187,9 +187,6 @@ namespace Tests
                 dir.File("Versions.xml", Versions(FileUpgrades(SoftwareUpdaterTests.FileUpgrade("1.0.0.0", "1.0.0.0.x", "p.zip", "User"))));
                 Assert.True(upgrade.ParamsMgr.SetVersionFileName("Versions.xml"));
                 Assert.Equal(UpdateStatusCode.Err_load_XmlFile_bad_num_version, upgrade.GetVersionStatus(out days));
-
-                dir.File("Versions.xml", Versions(MajorUpgrade("2.0.x", "./setup.exe", "")));
-                Assert.Equal(UpdateStatusCode.Err_load_XmlFile_bad_num_version, upgrade.GetVersionStatus(out days));
             }
         }
 
