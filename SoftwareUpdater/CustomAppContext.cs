@@ -76,10 +76,10 @@ namespace SoftwareUpdater
                     try
                     {
                         SupdtLogger.FileLogger.Info("File Upgrade : running fileupgradeManager");
-                        var updModaManager = new FileUpgradeManager(extractFolderPath, productName, companyName, productVersion,
+                        var updFileManager = new FileUpgradeManager(extractFolderPath, productName, companyName, productVersion,
                                                                     userPatchVersion, businessPatchVersion, businessPatchOnly, rootInstallPath, versionFileName);
 
-                        returnCode = updModaManager.Run();
+                        returnCode = updFileManager.Run();
                     }
                     catch (Exception exception)
                     {

@@ -43,9 +43,9 @@ namespace SoftwareUpdater
 
         public ExtendedAppVersion(string Version)
         {
-            Regex regPatchVersion = new Regex(@"^\d+\.\d+\.\d+\.\d+$");
-            Regex regExtVersionNoPatch = new Regex(@"^\d+\.\d+\.\d+\.\d+\.\d+$");
-            if (!(regExtVersionNoPatch.IsMatch(Version) || regPatchVersion.IsMatch(Version)))
+            Regex regVersionNoPatch = new Regex(@"^\d+\.\d+\.\d+\.\d+$");
+            Regex regExtVersion = new Regex(@"^\d+\.\d+\.\d+\.\d+\.\d+$");
+            if (!(regExtVersion.IsMatch(Version) || regVersionNoPatch.IsMatch(Version)))
             {
                 throw new ArgumentException(
                     "ExtendedAppVersion error: Bad version format. Must be (Major).(minor).(build).(prototype) or (Major).(minor).(build).(prototype).(patch)");

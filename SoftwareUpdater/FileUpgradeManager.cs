@@ -301,9 +301,9 @@ namespace SoftwareUpdater
         private String BuildZipFolderPath(String relativeZipFilePath)
         {
             String builtPath;
-            var str = relativeZipFilePath.Remove(0, 2);
-            var str1 = str.Substring(0, str.Length - 4);            
-            builtPath = Path.Combine(extractFolderPath, str1);
+            var zipFilePath = relativeZipFilePath.Remove(0, 2);
+            var zipFolderName = zipFilePath.Substring(0, zipFilePath.Length - 4);            
+            builtPath = Path.Combine(extractFolderPath, zipFolderName);
             return builtPath;
         }
 
@@ -356,10 +356,10 @@ namespace SoftwareUpdater
         {
             var sourceFolderPath = Path.Combine(sourceFolder, zipFileName);
             if (sourceFolderPath != null)
-                using (var zip1 = ZipFile.Read(sourceFolderPath))
+                using (var zip = ZipFile.Read(sourceFolderPath))
                 {
 
-                    zip1.ExtractAll(destinationFolder, ExtractExistingFileAction.OverwriteSilently);
+                    zip.ExtractAll(destinationFolder, ExtractExistingFileAction.OverwriteSilently);
                 }
         }
 

@@ -22,7 +22,7 @@ namespace SoftwareUpdater
             }
         }
 
-        private Timer t = new Timer();
+        private Timer timer = new Timer();
 
         public NotificationForm()
         {
@@ -41,21 +41,21 @@ namespace SoftwareUpdater
 
         private void OnFormShown(object sender, EventArgs e)
         {
-            t.Interval = 50;
-            t.Tick += t_Tick;
-            t.Start();
+            timer.Interval = 50;
+            timer.Tick += timer_Tick;
+            timer.Start();
         }
 
-        private void t_Tick(object sender, EventArgs e)
+        private void timer_Tick(object sender, EventArgs e)
         {
             Opacity += 0.1;
 
-            nbMillisec += t.Interval;
+            nbMillisec += timer.Interval;
 
             if (nbMillisec == 4000)
             {
-                t.Tick -= t_Tick;
-                t.Stop();
+                timer.Tick -= timer_Tick;
+                timer.Stop();
 
                 Close();
             }
@@ -71,7 +71,7 @@ namespace SoftwareUpdater
             }
             if (disposing)
             {
-                t.Dispose();
+                timer.Dispose();
             }
             base.Dispose(disposing);
         }

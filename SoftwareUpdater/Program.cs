@@ -51,8 +51,8 @@ namespace SoftwareUpdater
         {
             LoadLogConfig(Path.Combine(Application.StartupPath, "SoftwareUpdaterLogger.config"));
             var argument = Environment.GetCommandLineArgs();
-            var regPatchVersion = new Regex(@"^\d+\.\d+\.\d+\.\d+$");
-            var regExtVersionNoPatch = new Regex(@"^\d+\.\d+\.\d+\.\d+\.\d+$");
+            var regVersionNoPatch = new Regex(@"^\d+\.\d+\.\d+\.\d+$");
+            var regExtVersion = new Regex(@"^\d+\.\d+\.\d+\.\d+\.\d+$");
 
             try
             {
@@ -93,17 +93,17 @@ namespace SoftwareUpdater
                 SupdtLogger.FileLogger.Info("product = " + product);
                 SupdtLogger.FileLogger.Info("businessPatchOnly = " + businessPatchOnly);
                 SupdtLogger.FileLogger.Info("isAsyncMode = " + isAsyncMode);
-                if (!(regExtVersionNoPatch.IsMatch(programCurrentVersion) || regPatchVersion.IsMatch(programCurrentVersion)))
+                if (!(regExtVersion.IsMatch(programCurrentVersion) || regVersionNoPatch.IsMatch(programCurrentVersion)))
                 {
                     throw new ArgumentException(
                         "programCurrentVersion format error: Bad version format. Must be (Major).(minor).(build).(prototype).(patch)");
                 }
-                if (!(regExtVersionNoPatch.IsMatch(userPatchCurrentVersion) || regPatchVersion.IsMatch(userPatchCurrentVersion)))
+                if (!(regExtVersion.IsMatch(userPatchCurrentVersion) || regVersionNoPatch.IsMatch(userPatchCurrentVersion)))
                 {
                     throw new ArgumentException(
                         "userPatchCurrentVersion format error: Bad version format. Must be (Major).(minor).(build).(prototype).(patch)");
                 }
-                if (!(regExtVersionNoPatch.IsMatch(businessPatchCurrentVersion) || regPatchVersion.IsMatch(businessPatchCurrentVersion)))
+                if (!(regExtVersion.IsMatch(businessPatchCurrentVersion) || regVersionNoPatch.IsMatch(businessPatchCurrentVersion)))
                 {
                     throw new ArgumentException(
                         "businessPatchCurrentVersion format error: Bad version format. Must be (Major).(minor).(build).(prototype).(patch)");

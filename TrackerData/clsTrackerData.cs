@@ -504,19 +504,19 @@ namespace TrackerData
                             // Fields without both a Code and a Label are dropped from the list.
                             if (GetText(FieldNode, C_Code) != null && GetText(FieldNode, C_Label) != null)
                             {
-                                clsField field1 = new clsField(GetText(FieldNode, C_Code), GetText(FieldNode, C_Label), GetBool(FieldNode, C_Visible));
+                                clsField field = new clsField(GetText(FieldNode, C_Code), GetText(FieldNode, C_Label), GetBool(FieldNode, C_Visible));
                                 XmlNodeList valueList = FieldNode.SelectNodes(C_Value);
                                 if (valueList != null)
                                 {
-                                    field1.Values = new List<clsValue>();
+                                    field.Values = new List<clsValue>();
                                     foreach (XmlNode valueNode in valueList)
                                     {
                                         if (GetText(valueNode, C_Code) != null)
-                                            field1.Values.Add(new clsValue(GetText(valueNode, C_Code), GetBool(valueNode, C_Default)));
+                                            field.Values.Add(new clsValue(GetText(valueNode, C_Code), GetBool(valueNode, C_Default)));
                                     }
                                 }
 
-                                ret.Add(field1);
+                                ret.Add(field);
                             }
                         }
                     }

@@ -7,7 +7,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
     internal class BoMajorUpgrade : BoVersionningUpgradeBase
     {
         protected System.Version _version;
-        protected List<BoMinorUpgrade> _listMajorUpgrade = new List<BoMinorUpgrade>();
+        protected List<BoMinorUpgrade> _listMinorUpgrade = new List<BoMinorUpgrade>();
 
         public bool SetFullVersionStr(string v)
         {
@@ -25,7 +25,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
         {
             get { return _version; }
         }
-        public List<BoMinorUpgrade> MinorUpgradeList { get { return _listMajorUpgrade; } }
+        public List<BoMinorUpgrade> MinorUpgradeList { get { return _listMinorUpgrade; } }
     }
 
     internal class BoMinorUpgrade : BoVersionningUpgradeBase

@@ -318,12 +318,12 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
             bool hasNode = false;
             try
             {
-                XmlNodeList majorUpgradeNodeList = nodeParent.SelectNodes("minorUpgradeList/minorUpgrade");
-                hasNode = (majorUpgradeNodeList != null) && (majorUpgradeNodeList.Count > 0);
+                XmlNodeList minorUpgradeNodeList = nodeParent.SelectNodes("minorUpgradeList/minorUpgrade");
+                hasNode = (minorUpgradeNodeList != null) && (minorUpgradeNodeList.Count > 0);
                 if (hasNode)
                 {
                     success = true;
-                    foreach (XmlNode curNode in majorUpgradeNodeList)
+                    foreach (XmlNode curNode in minorUpgradeNodeList)
                     {
                         string numVersFromStr = GetNodeText(curNode.SelectSingleNode("numVers"));
                         string numVersToStr = GetNodeText(curNode.SelectSingleNode("to"));

@@ -28,21 +28,21 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
         public bool DownloadFile(SignedFile webFile, string localSavePath, bool showProgressBar)
         {
             bool res = false;
-            using (FrmProgressDownload drlg = new FrmProgressDownload())
+            using (FrmProgressDownload progressDlg = new FrmProgressDownload())
             {
                 try
                 {
-                    drlg.DownloadFile(_webSite, webFile, localSavePath, showProgressBar);
+                    progressDlg.DownloadFile(_webSite, webFile, localSavePath, showProgressBar);
                     
                     // This is read before the rethrow, but on failure the exception replaces the
                     // return value.
-                    res = drlg.IsDownloadCompleted;
-                    if (drlg.ExceptionRaised != null)
+                    res = progressDlg.IsDownloadCompleted;
+                    if (progressDlg.ExceptionRaised != null)
                     {
                         // The dialog catches its own download errors and exposes them through
                         // ExceptionRaised. Rethrowing here routes them through the catch below, so
                         // every failure surfaces as Err_unable_to_download_file.
-                        throw drlg.ExceptionRaised;
+                        throw progressDlg.ExceptionRaised;
                     }
                 }
                 catch (Exception exc)
