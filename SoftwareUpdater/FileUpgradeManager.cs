@@ -180,7 +180,7 @@ namespace SoftwareUpdater
                         if (!this.businessPatchOnly)
                         {
                             SupdtLogger.FileLogger.Error("Pop notification: "+ex.Message);
-                            var notification = new NotificationForm { BackColor = Color.FromArgb((byte)235, (byte)91, (byte)37), NotificationText = ex.Message };
+                            var notification = new NotificationForm { BackColor = Color.FromArgb(235, 91, 37), NotificationText = ex.Message };
                             notification.ShowDialog();
                             notification.Dispose();
                         }
@@ -190,7 +190,7 @@ namespace SoftwareUpdater
                         if (!this.businessPatchOnly)
                         {
                             SupdtLogger.FileLogger.Error("Pop notification: "+ex.Message);
-                            var notification = new NotificationForm { BackColor = Color.FromArgb((byte)235, (byte)91, (byte)37), NotificationText = "Error during patches installation. Please check install logs.\r\n" + ex.Message };
+                            var notification = new NotificationForm { BackColor = Color.FromArgb(235, 91, 37), NotificationText = "Error during patches installation. Please check install logs.\r\n" + ex.Message };
                             notification.ShowDialog();
                             notification.Dispose();
                         }

@@ -688,22 +688,19 @@ namespace TrackerData
         /// <param name="Field">The field to add</param>
         public void AddAField(clsField Field)
         {
-            XmlNode NotUsed, FieldNode;
+            XmlNode FieldNode;
             FieldNode = CreateNode(_xmlDoc, _RootNode, C_Field);
-            NotUsed = CreateUniqueNode(_xmlDoc, FieldNode, C_Code, Field.Code);
-            NotUsed = CreateUniqueNode(_xmlDoc, FieldNode, C_Label, Field.Label);
-            NotUsed = CreateUniqueNode(_xmlDoc, FieldNode, C_Visible, GetTextFromBool(Field.Visible));
+            CreateUniqueNode(_xmlDoc, FieldNode, C_Code, Field.Code);
+            CreateUniqueNode(_xmlDoc, FieldNode, C_Label, Field.Label);
+            CreateUniqueNode(_xmlDoc, FieldNode, C_Visible, GetTextFromBool(Field.Visible));
             if (Field.Values != null)
             {
                 XmlNode valueNode;
-                XmlNode valueCodeNode;
-                XmlNode valueDefaultNode;
                 foreach (clsValue Value in Field.Values)
                 {
                     valueNode = CreateNode(_xmlDoc, FieldNode, C_Value);
-                    valueCodeNode = CreateUniqueNode(_xmlDoc, valueNode, C_Code, Value.Code);
-                    valueDefaultNode = CreateUniqueNode(_xmlDoc, valueNode, C_Default, GetTextFromBool(Value.Default));
-                    NotUsed = valueDefaultNode;
+                    CreateUniqueNode(_xmlDoc, valueNode, C_Code, Value.Code);
+                    CreateUniqueNode(_xmlDoc, valueNode, C_Default, GetTextFromBool(Value.Default));
                 }
             }
         }
@@ -758,8 +755,6 @@ namespace TrackerData
             if (theFieldNode != null)
             {
                 XmlNode ParentNode;
-                XmlNode codeNode;
-                XmlNode defaultNode;
                 XmlNodeList deletedValueNodes;
                 deletedValueNodes = GetNodes(theFieldNode, C_Value);
                 // Existing values are removed before the new list is written, so values are
@@ -770,10 +765,10 @@ namespace TrackerData
                 for (int i = 0; i <= FieldValues.GetUpperBound(0); i++)
                 {
                     ParentNode = CreateNode(_xmlDoc, theFieldNode, C_Value);
-                    codeNode = CreateUniqueNode(_xmlDoc, ParentNode, C_Code, FieldValues[i]);
+                    CreateUniqueNode(_xmlDoc, ParentNode, C_Code, FieldValues[i]);
                     // Only the entry at DefaultValueNumber is flagged as default. An index outside
                     // the array leaves no value flagged as default.
-                    defaultNode = CreateUniqueNode(_xmlDoc, ParentNode, C_Default, GetTextFromBool(i == DefaultValueNumber));
+                    CreateUniqueNode(_xmlDoc, ParentNode, C_Default, GetTextFromBool(i == DefaultValueNumber));
                 }
             }
             else
@@ -795,11 +790,11 @@ namespace TrackerData
 		
         public void AddAnAppFilesPattern(clsAppFilesPattern AppFilesPattern)
         {
-            XmlNode NotUsed, PatternNode;
+            XmlNode PatternNode;
             PatternNode = CreateNode(_xmlDoc, _RootNode, C_AppFilesPattern);
-            NotUsed = CreateUniqueNode(_xmlDoc, PatternNode, C_Folder, AppFilesPattern.Folder);
-            NotUsed = CreateUniqueNode(_xmlDoc, PatternNode, C_Pattern, AppFilesPattern.Pattern);
-            NotUsed = CreateUniqueNode(_xmlDoc, PatternNode, C_Recursive, GetTextFromBool(AppFilesPattern.Recursive));
+            CreateUniqueNode(_xmlDoc, PatternNode, C_Folder, AppFilesPattern.Folder);
+            CreateUniqueNode(_xmlDoc, PatternNode, C_Pattern, AppFilesPattern.Pattern);
+            CreateUniqueNode(_xmlDoc, PatternNode, C_Recursive, GetTextFromBool(AppFilesPattern.Recursive));
         }
 
         /// <summary>
@@ -1273,26 +1268,19 @@ namespace TrackerData
             Doc.AppendChild(RootNode);
             Doc.InsertBefore(Doc.CreateXmlDeclaration("1.0", "utf-8", null), RootNode);
 
-            XmlNode SubjectNode;
-            XmlNode DescriptionNode;
             XmlNode AFieldNode;
-            XmlNode AFieldCodeNode;
-            XmlNode AFieldValueNode;
             XmlNode FileListNode;
             XmlNode AFileNode;
-            XmlNode AFileNameNode;
-            XmlNode AFilesizeNode;
-            XmlNode uploadTimeoutNode;
 
-            SubjectNode = CreateUniqueNode(Doc, RootNode, C_Subject, Data.Subject);
-            DescriptionNode = CreateUniqueNode(Doc, RootNode, C_Description, Data.Description);
+            CreateUniqueNode(Doc, RootNode, C_Subject, Data.Subject);
+            CreateUniqueNode(Doc, RootNode, C_Description, Data.Description);
             if (Data.Fields != null)
             {
                 foreach (clsReportField field in Data.Fields)
                 {
                     AFieldNode = CreateNode(Doc, RootNode, C_Field);
-                    AFieldCodeNode = CreateUniqueNode(Doc, AFieldNode, C_Code, field.Code);
-                    AFieldValueNode = CreateUniqueNode(Doc, AFieldNode, C_Value, field.Value);
+                    CreateUniqueNode(Doc, AFieldNode, C_Code, field.Code);
+                    CreateUniqueNode(Doc, AFieldNode, C_Value, field.Value);
                 }
 
             }
@@ -1307,12 +1295,12 @@ namespace TrackerData
                 foreach (clsFile file in _Files)
                 {
                     AFileNode = CreateNode(Doc, FileListNode, C_File);
-                    AFileNameNode = CreateUniqueNode(Doc, AFileNode, C_FileName, System.IO.Path.GetFileName(file.Name));
-                    AFilesizeNode = CreateUniqueNode(Doc, AFileNode, C_FileSize, file.Size.ToString());
+                    CreateUniqueNode(Doc, AFileNode, C_FileName, System.IO.Path.GetFileName(file.Name));
+                    CreateUniqueNode(Doc, AFileNode, C_FileSize, file.Size.ToString());
                 }
                 // The timeout is written only when there are attachments, because it concerns
                 // uploads alone.
-                uploadTimeoutNode = CreateNode(Doc, RootNode, C_UploadTimeout, AttachedFilesParameters.UploadTimeout.ToString());
+                CreateNode(Doc, RootNode, C_UploadTimeout, AttachedFilesParameters.UploadTimeout.ToString());
             }
 
         }

@@ -31,17 +31,17 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
         {
             if (node == null)
                 return string.Empty;
-            return node.InnerText.ToString().Trim();
+            return node.InnerText.Trim();
         }
         protected string GetNodeAttribute(XmlNode node, string attributeName)
         {
             if (node == null)
                 return string.Empty;
 
-            if (node.Attributes["MD5"] == null)
+            if (node.Attributes[attributeName] == null)
                 return string.Empty;
 
-            return node.Attributes["MD5"].Value;
+            return node.Attributes[attributeName].Value;
         }
 
         #region Méthodes de récupération du fichier versionning

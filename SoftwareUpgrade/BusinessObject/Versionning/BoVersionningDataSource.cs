@@ -45,7 +45,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
           webSite = new BoVersionningDataReplicationServiceInstance(replicationInstance);
         }
       }
-      return (IVersionningDataWebSite)webSite;
+      return webSite;
     }
 
     #region Operator override

@@ -386,8 +386,8 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                         if (LastException == null)
                         {
                             // This setter writes the detection date before the file flags are set.
-                            // The test at 397 reads all flags back from storage, not from local
-                            // variables.
+                            // The up-to-date test below reads all flags back from storage, not from
+                            // local variables.
                             NewSoftwareVersionAvailable = result == UpdateStatusCode.Stat_last_upgrade_found_on_server;
                             SupgdLogger.FileLogger.Info("status courant == " + Enum.GetName(typeof(UpdateStatusCode), result));
                             if (result == UpdateStatusCode.Stat_last_file_upgrade_found_on_server)
@@ -1438,13 +1438,13 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
             // configured order is kept within each group.
             if (listServerUrl.Any(i => i is BoVersionningDataReplicationServiceInstance))
             {
-                sortedWebsites = listServerUrl.Where(i => (i is BoVersionningDataReplicationServiceInstance)).ToList();
+                sortedWebsites = listServerUrl.Where(i => i is BoVersionningDataReplicationServiceInstance).ToList();
             }
             else
             {
                 sortedWebsites = new List<IVersionningDataWebSite>();
-                sortedWebsites.AddRange(listServerUrl.Where(i => (i as IVersionningDataWebSite).IsAWebSite == false));
-                sortedWebsites.AddRange(listServerUrl.Where(i => (i as IVersionningDataWebSite).IsAWebSite));
+                sortedWebsites.AddRange(listServerUrl.Where(i => i.IsAWebSite == false));
+                sortedWebsites.AddRange(listServerUrl.Where(i => i.IsAWebSite));
             }
 
             // Loop and checks all defined web-servers  iteration  

@@ -181,7 +181,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
     public string GetProductInstallFolder()
     {
       if (string.IsNullOrEmpty(productInstallFolder))
-        return Path.Combine(Application.StartupPath);
+        return Application.StartupPath;
       else
         return productInstallFolder;
     }
