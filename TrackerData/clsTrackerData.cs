@@ -119,7 +119,7 @@ namespace TrackerData
         /// <summary>
         /// Int32.MaxValue, so a pattern without a positive NbDays never filters files by age.
         /// </summary>
-        private const int NbDaysDefaultValue = 2147483647;
+        private const int NbDaysDefaultValue = Int32.MaxValue;
         private const int MaxAttachedFiles = 3;
         private const int AttachedFileMaxSize = 30;
         private const int ZipAttachedFileMaxSize = 30;

@@ -698,7 +698,7 @@ namespace ValneTia.Networking
 
         internal ExtendedWebClient()
         {
-            extendedTimeout = 7200;
+            extendedTimeout = Constants.DownloadTimeoutSeconds;
         }
 
         int extendedTimeout;

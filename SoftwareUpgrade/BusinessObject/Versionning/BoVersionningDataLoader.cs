@@ -59,7 +59,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
             {
                 if (webSite.IsAWebSite)
                 {
-                    using (ValneTia.Networking.HttpDownloader webSiteDownloader = new ValneTia.Networking.HttpDownloader(webSite.Url, webSite.Login, webSite.Password, false, 100))
+                    using (ValneTia.Networking.HttpDownloader webSiteDownloader = new ValneTia.Networking.HttpDownloader(webSite.Url, webSite.Login, webSite.Password, false, Constants.InteractiveDownloadTimout))
                         loadedXmlFile = webSiteDownloader.DownloadFile(new ValneTia.SignedFile(fileToLoad, null));
                 }
                 else

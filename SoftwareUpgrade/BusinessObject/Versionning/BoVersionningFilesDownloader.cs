@@ -65,7 +65,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
                 {
                     // Each call creates and disposes its own downloader, so no connection state is
                     // kept between calls.
-                    using (HttpDownloader downloader = new HttpDownloader(_webSite.Url, _webSite.Login, _webSite.Password, false, 100))
+                    using (HttpDownloader downloader = new HttpDownloader(_webSite.Url, _webSite.Login, _webSite.Password, false, Constants.InteractiveDownloadTimout))
                     {
                         res = downloader.DownloadFileString(webFile);
                     }
@@ -113,7 +113,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
             {
                 if (_webSite.IsAWebSite)
                 {
-                    using (HttpDownloader downloader = new HttpDownloader(_webSite.Url, _webSite.Login, _webSite.Password, false, 100))
+                    using (HttpDownloader downloader = new HttpDownloader(_webSite.Url, _webSite.Login, _webSite.Password, false, Constants.InteractiveDownloadTimout))
                     {
                         // A random folder name keeps concurrent or repeated downloads of the same
                         // notes file from colliding.
@@ -165,7 +165,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
             {
                 if (_webSite.IsAWebSite)
                 {
-                    using (HttpDownloader downloader = new HttpDownloader(_webSite.Url, _webSite.Login, _webSite.Password, false, 100))
+                    using (HttpDownloader downloader = new HttpDownloader(_webSite.Url, _webSite.Login, _webSite.Password, false, Constants.InteractiveDownloadTimout))
                     {
                         res = downloader.FileSize(fullPath);
                     }

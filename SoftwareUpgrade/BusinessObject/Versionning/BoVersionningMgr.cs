@@ -271,7 +271,7 @@ namespace SoftwareUpgrade.BusinessObject.Versionning
             {              
                 // The probe downloader is disposed right away. Only the site registration
                 // survives, and ConnectToServer builds the long-lived downloader.
-                using (HttpDownloader testHttp = new HttpDownloader(WebSite.Url, WebSite.Login, WebSite.Password, impersonated: false, timeout: 100))
+                using (HttpDownloader testHttp = new HttpDownloader(WebSite.Url, WebSite.Login, WebSite.Password, impersonated: false, timeout: Constants.InteractiveDownloadTimout))
                 {
                     //throws exception if the File is not found
                     testHttp.IsResourceAccessible(_paramsMgr.GetVersionFileName());                         
