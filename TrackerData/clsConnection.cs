@@ -155,8 +155,7 @@ namespace TrackerData
                     System.Security.Principal.WindowsIdentity tempWindowsIdentity = new System.Security.Principal.WindowsIdentity(token);
                     try
                     {
-                        // Level 2 is SECURITY_IMPERSONATION.
-                        if (DuplicateToken(token, 2, ref admintoken))
+                        if (DuplicateToken(token, SECURITY_IMPERSONATION, ref admintoken))
                         {
                             m_impersonationContext = tempWindowsIdentity.Impersonate();
                             tmpRetval = true;
